@@ -7,6 +7,19 @@ using Sollemex.DXSoundBase;
 
 namespace Sollemex.DXSound
 {
+	/// <summary>
+	/// Step commands, with the values of AutoScript's CMD_ constants. StartTimeScript matches none
+	/// of them.
+	/// </summary>
+	public enum Command
+	{
+		PlaySoundOneShot = AutoScript.CMD_PLAY,
+		ExecScript = AutoScript.CMD_RUN_SCRIPT,
+		StartTimeTimeline = AutoScript.CMD_DELAY,
+		PluginAction = AutoScript.CMD_START_EXTPROGRAM,
+		StartTimeScript = 6
+	}
+
 	[Serializable()]
 	public class AutoStep
 	{

@@ -276,19 +276,19 @@ namespace Sollemex.DXSound {
         foreach (SoundItem aSoundItem in soundItems) {
         // Only sound-file, script and external-program items produce steps. A script item refers
         // to its ScriptId instead of its Id2.
-        if (aSoundItem.ItemType == SoundItem.ITEMTYPE_SOUNDFILE) {
+        if (aSoundItem.ItemType == SoundItem.TYPE_SOUNDITEM) {
           soundItemAutoStep = (AutoStep)defaultAutoStep.Clone();
           soundItemAutoStep.Cmd = CMD_PLAY;
           soundItemAutoStep.ItemId = aSoundItem.Id2;
           steps.Add(soundItemAutoStep);
         }
-        if (aSoundItem.ItemType == SoundItem.ITEMTYPE_AUTO) {
+        if (aSoundItem.ItemType == SoundItem.TYPE_RUNSCRIPT) {
           soundItemAutoStep = (AutoStep)defaultAutoStep.Clone();
           soundItemAutoStep.Cmd = CMD_RUN_SCRIPT;
           soundItemAutoStep.ItemId = aSoundItem.ScriptId; // (for Auto only).
           steps.Add(soundItemAutoStep);
         }
-        if (aSoundItem.ItemType == SoundItem.ITEMTYPE_EXTPROGRAM) {
+        if (aSoundItem.ItemType == SoundItem.TYPE_EXTPROGRAM) {
           soundItemAutoStep = (AutoStep)defaultAutoStep.Clone();
           soundItemAutoStep.Cmd = CMD_START_EXTPROGRAM;
           soundItemAutoStep.ItemId = aSoundItem.Id2;

@@ -138,7 +138,7 @@ namespace Sollemex.DXSound
             set { this.showDescription = value; }
         }
 
-        private PlayerButtonSizeMode buttonSizeMode = PlayerButtonSizeMode.AutoSize;
+        private PlayerButtonSizeMode buttonSizeMode = PlayerButtonSizeMode.AutoSize_to_Text;
 
         public PlayerButtonSizeMode ButtonSizeMode
         {
@@ -146,7 +146,7 @@ namespace Sollemex.DXSound
             set { this.buttonSizeMode = value; }
         }
 
-        private PlayerColumnWidthMode columnWidthMode = PlayerColumnWidthMode.Same_Widths;
+        private PlayerColumnWidthMode columnWidthMode = PlayerColumnWidthMode.Size_to_Number_of_Columns;
 
         public PlayerColumnWidthMode ColumnWidthMode
         {

@@ -328,7 +328,7 @@ namespace Sollemex.DXSound
             }
 
             // verify full path/filename
-            if (si.ItemType != SoundItem.SoundItemType.SoundFile)
+            if (si.ItemType != SoundItem.TYPE_SOUNDITEM)
             {
                 return;
             }

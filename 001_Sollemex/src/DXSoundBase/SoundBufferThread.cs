@@ -700,13 +700,13 @@ namespace Sollemex.DXSoundBase
           // A fade in finishes at the marker volume or at the item maximum; a fade out finishes
           // when it drops below the marker volume. Either way the volume snaps to the marker
           // volume and the next enabled marker takes over.
-          if (currMarker.MarkerType == Marker.MarkerTypes.FADE_IN &&
+          if (currMarker.MarkerType == Marker.FADE_IN &&
                 (newVolume > currMarker.Volume || newVolume > soundItem.VolumeMax))
           {
             zeroOrMaxHere = true;
           }
 
-          if (newVolume < currMarker.Volume && currMarker.MarkerType == Marker.MarkerTypes.FADE_OUT)
+          if (newVolume < currMarker.Volume && currMarker.MarkerType == Marker.FADE_OUT)
           {
             zeroOrMaxHere = true;
           }
@@ -1102,7 +1102,7 @@ namespace Sollemex.DXSoundBase
       fadeStepAmt = SSUtils.CalcStepForOneSecRangeTraversal(clockTicksPerSec,
                                                             VOL_REAL_RANGE, rate);
 
-      if (currMarker.MarkerType == Marker.MarkerTypes.FADE_OUT)
+      if (currMarker.MarkerType == Marker.FADE_OUT)
       {
         // A fade out steps downward, from the full range toward the marker's volume.
         fadeStepAmt *= -1;
