@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+
+using NAudio.Wave;
+using Sollemex.DXSound;
+using Sollemex.DXSoundBase;
+using Xunit;
+
+// The library keeps its settings in statics, so the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Sollemex.Tests
+{
+    /// <summary>
+    /// Does what a host program does before it uses the library, and makes the test's files.
+    /// </summary>
+    internal static class Host
+    {
+        public static readonly List<string> Messages = new List<string>();
+
+        /// <summary>
+        /// Registers the message handlers, acquires the devices, builds the output groups and sets
+        /// a reference list holding the items, after putting the shared settings back to their
+        /// defaults.
+        /// </summary>
+        public static SoundList Join(params SoundItem[] items)
+        {
+            Environment.SetEnvironmentVariable("STANDIN_AUDIO_DEVICES", null);
+            Environment.SetEnvironmentVariable("STANDIN_AUDIO_OUT", null);
+            SoundDXManager.ApplyVolumeAsMasterControl = true;
+            SoundDXManager.FindIsCaseSensitive = true;
+            SoundDXManager.IsMuted = false;
+            SoundDXManager.DeviceTryDefaultAsAlternate = true;
+            SoundDXManager.AutoFadeOutOnStop = false;
+            SoundDXManager.AutoFadeOutOnPause = false;
+
+            lock (Messages) { Messages.Clear(); }
+            SoundDXManager.MessageUICallbackHandler = (message, severity, log) => { lock (Messages) { Messages.Add(message); } };
+            NAudioManager.MessageUICallbackHandler = (message, severity, log) => { lock (Messages) { Messages.Add(message); } };
+
+            NAudioManager.DevicesAcquire();
+            SoundDXManager.DeviceAttrsListSet(NAudioManager.deviceAttrsList);
+            SoundDXManager.OutputGroupsGetNewList();
+
+            SoundList list = new SoundList();
+            list.AddSoundItems(new List<SoundItem>(items));
+            list.SoundItemsReindex();
+            SoundDXManager.ReferenceSoundList = list;
+            return list;
+        }
+
+        public static string NewFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "sollemex-tests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        /// <summary>
+        /// A 440 Hz tone at half of full scale, 16-bit mono at 8000 Hz.
+        /// </summary>
+        public static string WriteWav(string folder, string name, int millisecs)
+        {
+            string path = Path.Combine(folder, name);
+            using (WaveFileWriter writer = new WaveFileWriter(path, new WaveFormat(8000, 16, 1)))
+            {
+                WriteTone(writer, millisecs);
+            }
+            return path;
+        }
+
+        public static string WriteAiff(string folder, string name, int millisecs)
+        {
+            string path = Path.Combine(folder, name);
+            using (AiffFileWriter writer = new AiffFileWriter(path, new WaveFormat(8000, 16, 1)))
+            {
+                WriteTone(writer, millisecs);
+            }
+            return path;
+        }
+
+        public static SoundItem Item(string soundFile)
+        {
+            SoundItem item = new SoundItem();
+            item.SoundFile = soundFile;
+            return item;
+        }
+
+        public static bool MessagesContain(string text)
+        {
+            lock (Messages)
+            {
+                return Messages.Exists(m => m.Contains(text));
+            }
+        }
+
+        /// <summary>
+        /// The largest absolute 16-bit sample of a wave file the stand-in devices wrote.
+        /// </summary>
+        public static int Peak(string wavFile)
+        {
+            int peak = 0;
+            using (WaveFileReader reader = new WaveFileReader(wavFile))
+            {
+                ISampleProvider samples = reader.ToSampleProvider();
+                float[] buffer = new float[4096];
+                int read;
+                while ((read = samples.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    for (int i = 0; i < read; i++)
+                        peak = Math.Max(peak, (int)Math.Abs(buffer[i] * 32767));
+                }
+            }
+            return peak;
+        }
+
+        private static void WriteTone(Stream writer, int millisecs)
+        {
+            int count = 8000 * millisecs / 1000;
+            byte[] data = new byte[count * 2];
+            for (int i = 0; i < count; i++)
+            {
+                short sample = (short)(16383 * Math.Sin(2 * Math.PI * 440 * i / 8000));
+                data[2 * i] = (byte)sample;
+                data[2 * i + 1] = (byte)(sample >> 8);
+            }
+            writer.Write(data, 0, data.Length);
+        }
+    }
+}
