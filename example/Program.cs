@@ -43,6 +43,7 @@ namespace Sollemex.Example
                 items.Add(item);
             }
             soundList.AddSoundItems(items);
+            soundList.SoundItemsReindex();
             SoundDXManager.ReferenceSoundList = soundList;
 
             AutoScript script = new AutoScript();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Windows.Forms;
 
 using NAudio.Wave;
 using Sollemex.DXSound;
@@ -113,6 +114,27 @@ namespace Sollemex.Tests
                 }
             }
             return peak;
+        }
+
+        /// <summary>
+        /// Answers the next modal form the test opens, as a user would, once it is shown.
+        /// </summary>
+        public static void AnswerNextDialog(Action<Form> answer)
+        {
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (sender, e) =>
+            {
+                if (Application.OpenForms.Count == 0)
+                    return;
+                timer.Stop();
+                answer(Application.OpenForms[Application.OpenForms.Count - 1]);
+            };
+            timer.Start();
+        }
+
+        public static Control Find(Form form, string name)
+        {
+            return form.Controls.Find(name, true)[0];
         }
 
         private static void WriteTone(Stream writer, int millisecs)
