@@ -97,20 +97,25 @@ namespace Sollemex.Tests
         }
 
         /// <summary>
-        /// The largest absolute 16-bit sample of a wave file the stand-in devices wrote.
+        /// The largest absolute sample, on the 16-bit scale, of a wave file the stand-in devices
+        /// wrote: of one channel, or of all with -1.
         /// </summary>
-        public static int Peak(string wavFile)
+        public static int Peak(string wavFile, int channel = -1)
         {
             int peak = 0;
             using (WaveFileReader reader = new WaveFileReader(wavFile))
             {
+                int channels = reader.WaveFormat.Channels;
                 ISampleProvider samples = reader.ToSampleProvider();
-                float[] buffer = new float[4096];
+                float[] buffer = new float[channels * 1024];
                 int read;
                 while ((read = samples.Read(buffer, 0, buffer.Length)) > 0)
                 {
                     for (int i = 0; i < read; i++)
-                        peak = Math.Max(peak, (int)Math.Abs(buffer[i] * 32767));
+                    {
+                        if (channel == -1 || i % channels == channel)
+                            peak = Math.Max(peak, (int)Math.Abs(buffer[i] * 32767));
+                    }
                 }
             }
             return peak;

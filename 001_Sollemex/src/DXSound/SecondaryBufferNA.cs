@@ -216,6 +216,9 @@ namespace Sollemex.DXSound {
         // Throws if the stream is null (an unsupported extension). The catch leaves the buffer
         // invalid.
         waveOutDevice.Init(mainOutputStream);
+        // The attributes are filled in from the opened stream, as NAMediaAttrs describes.
+        mediaAttrs.NaturalDuration = mainOutputStream.TotalTime;
+        mediaAttrs.BufferSize = (int)mediaAttrs.NaturalDuration.TotalMilliseconds;
 
         IsBufferValid = true;
         IsCompleted = false;
