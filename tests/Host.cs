@@ -132,7 +132,16 @@ namespace Sollemex.Tests
                 if (Application.OpenForms.Count == 0)
                     return;
                 timer.Stop();
-                answer(Application.OpenForms[Application.OpenForms.Count - 1]);
+                Form form = Application.OpenForms[Application.OpenForms.Count - 1];
+                try
+                {
+                    answer(form);
+                }
+                catch (Exception)
+                {
+                    // A dialog the test could not answer is closed, so the test fails rather than hangs.
+                    form.Close();
+                }
             };
             timer.Start();
         }
