@@ -20,11 +20,10 @@ namespace Sollemex.Utils
     }
 
     /// <summary>
-    /// An int value with a name, for lists of indexes.
+    /// An int value kept in a list, such as a device index.
     /// </summary>
     public class NameIntValuePair
     {
-        public string Name = "";
         public int IntValue;
 
         public NameIntValuePair(int intValue)
