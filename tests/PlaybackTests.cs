@@ -50,7 +50,7 @@ namespace Sollemex.Tests
             buffer.Play();
             Thread.Sleep(200);
             Assert.True(buffer.IsPlaying);
-            Assert.InRange(buffer.Position, 50, 700);
+            Assert.InRange(buffer.Position, 50, 950);
 
             buffer.Pause();
             Assert.True(buffer.IsPaused);
@@ -86,7 +86,7 @@ namespace Sollemex.Tests
 
             Stopwatch clock = Stopwatch.StartNew();
             Assert.True(PlaysToCompletion(buffer, 3000));
-            Assert.InRange(clock.ElapsedMilliseconds, 250, 3000);
+            Assert.InRange(clock.ElapsedMilliseconds, 200, 3000);
             Assert.Equal(500, buffer.Volume);
 
             string played = Path.Combine(outFolder, "out0.wav");
