@@ -73,6 +73,9 @@ namespace NAudio.Wave
         public int SampleCount { get { return frame.SampleCount; } }
         public bool HasCrc { get { return frame.CrcPresent; } }
         public bool IsCopyrighted { get { return frame.Copyright; } }
+        /// <summary>
+        /// NLayer's decoder never reads this; NAudio hands on only frames whose header it parsed.
+        /// </summary>
         public bool IsCorrupted { get { return false; } }
 
         public NLayer.MpegVersion Version

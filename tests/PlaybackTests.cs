@@ -27,6 +27,21 @@ namespace Sollemex.Tests
             return outFolder;
         }
 
+        /// <summary>
+        /// Joins the host with one tone of the given length, records what the stand-in outputs
+        /// play, and opens a buffer for the tone on the device.
+        /// </summary>
+        private static SecondaryBufferNA OpenTone(int millisecs, int outputDevice, out string outFolder)
+        {
+            string folder = Host.NewFolder();
+            SoundItem tone = Host.Item(Host.WriteWav(folder, "Tone.wav", millisecs));
+            Host.Join(tone);
+            outFolder = RecordTo(folder);
+            SecondaryBufferNA buffer = NewBuffer(tone, outputDevice);
+            Assert.True(buffer.CreateAndInitializeSoundBuffer());
+            return buffer;
+        }
+
         private static bool PlaysToCompletion(SecondaryBufferNA buffer, int timeoutMillisecs)
         {
             buffer.Play();
@@ -39,13 +54,8 @@ namespace Sollemex.Tests
         [Fact]
         public void PlaysAWaveFileOnAStandInOutput()
         {
-            string folder = Host.NewFolder();
-            SoundItem bell = Host.Item(Host.WriteWav(folder, "Bell.wav", 1000));
-            Host.Join(bell);
-            string outFolder = RecordTo(folder);
-            SecondaryBufferNA buffer = NewBuffer(bell, 2);
-
-            Assert.True(buffer.CreateAndInitializeSoundBuffer());
+            string outFolder;
+            SecondaryBufferNA buffer = OpenTone(1000, 2, out outFolder);
             Assert.Equal(1000, buffer.BufferSize);
             buffer.Play();
             Thread.Sleep(200);
@@ -75,12 +85,8 @@ namespace Sollemex.Tests
         [Fact]
         public void VolumeAndPanReachTheOutputAndPlayRunsToCompletion()
         {
-            string folder = Host.NewFolder();
-            SoundItem bell = Host.Item(Host.WriteWav(folder, "Bell.wav", 300));
-            Host.Join(bell);
-            string outFolder = RecordTo(folder);
-            SecondaryBufferNA buffer = NewBuffer(bell, 1);
-            Assert.True(buffer.CreateAndInitializeSoundBuffer());
+            string outFolder;
+            SecondaryBufferNA buffer = OpenTone(300, 1, out outFolder);
             buffer.ParentSoundBufferThread.Volume = 500;
             buffer.Pan = -10000;
 
@@ -118,14 +124,9 @@ namespace Sollemex.Tests
         [Fact]
         public void MuteSilencesTheBufferAndKeepsTheVolumeForLater()
         {
-            string folder = Host.NewFolder();
-            SoundItem bell = Host.Item(Host.WriteWav(folder, "Bell.wav", 200));
-            Host.Join(bell);
-            string outFolder = RecordTo(folder);
+            string outFolder;
+            SecondaryBufferNA buffer = OpenTone(200, 1, out outFolder);
             SoundDXManager.IsMuted = true;
-            SecondaryBufferNA buffer = NewBuffer(bell, 1);
-
-            Assert.True(buffer.CreateAndInitializeSoundBuffer());
             buffer.Play();
             buffer.Volume = 700;
             Assert.Equal(700, buffer.MuteRestoreVolume);
@@ -135,8 +136,10 @@ namespace Sollemex.Tests
             Assert.Equal(700, buffer.Volume);
             buffer.Stop();
 
+            string folder = Host.NewFolder();
+            SoundItem bell = Host.Item(Host.WriteWav(folder, "Bell.wav", 200));
             Host.Join(bell);
-            RecordTo(folder);
+            outFolder = RecordTo(folder);
             SoundDXManager.IsMuted = true;
             buffer = NewBuffer(bell, 1);
             Assert.True(buffer.CreateAndInitializeSoundBuffer());

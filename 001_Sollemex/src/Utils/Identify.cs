@@ -19,7 +19,7 @@ namespace Sollemex.Utils
             string candidate = name;
             int number = 2;
 
-            while (NameIsInList(candidate, list))
+            while (list.Exists(item => item.Name == candidate))
             {
                 candidate = name + " " + number.ToString();
                 number++;
@@ -38,11 +38,6 @@ namespace Sollemex.Utils
                 id = SSUtils.GetStandardIdInt();
             } while (list.Exists(item => item.Id2 == id));
             return id;
-        }
-
-        private static bool NameIsInList<T>(string name, List<T> list) where T : IIdentify
-        {
-            return list.Exists(item => item.Name == name);
         }
     }
 }
