@@ -103,22 +103,53 @@ namespace Sollemex.Tests
         public static int Peak(string wavFile, int channel = -1)
         {
             int peak = 0;
+            ReadSamples(wavFile, (index, channels, sample) =>
+            {
+                if (channel == -1 || index % channels == channel)
+                    peak = Math.Max(peak, (int)Math.Abs(sample * 32767));
+            });
+            return peak;
+        }
+
+        /// <summary>
+        /// How long, in milliseconds, a wave file the stand-in devices wrote is audible: from its
+        /// first to its last sample above a tenth of full scale.
+        /// </summary>
+        public static double AudibleMillisecs(string wavFile)
+        {
+            long first = -1, last = -1;
+            WaveFormat format = ReadSamples(wavFile, (index, channels, sample) =>
+            {
+                if (Math.Abs(sample) > 0.1f)
+                {
+                    if (first == -1)
+                        first = index;
+                    last = index;
+                }
+            });
+            return first == -1 ? 0 : (last - first + 1) * 1000.0 / format.Channels / format.SampleRate;
+        }
+
+        /// <summary>
+        /// Hands each sample of a wave file on, with its index over all channels and the number of
+        /// channels, and returns the file's format.
+        /// </summary>
+        private static WaveFormat ReadSamples(string wavFile, Action<long, int, float> visit)
+        {
             using (WaveFileReader reader = new WaveFileReader(wavFile))
             {
                 int channels = reader.WaveFormat.Channels;
                 ISampleProvider samples = reader.ToSampleProvider();
                 float[] buffer = new float[channels * 1024];
+                long index = 0;
                 int read;
                 while ((read = samples.Read(buffer, 0, buffer.Length)) > 0)
                 {
-                    for (int i = 0; i < read; i++)
-                    {
-                        if (channel == -1 || i % channels == channel)
-                            peak = Math.Max(peak, (int)Math.Abs(buffer[i] * 32767));
-                    }
+                    for (int i = 0; i < read; i++, index++)
+                        visit(index, channels, buffer[i]);
                 }
+                return reader.WaveFormat;
             }
-            return peak;
         }
 
         /// <summary>

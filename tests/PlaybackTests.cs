@@ -116,9 +116,11 @@ namespace Sollemex.Tests
 
             SecondaryBufferNA mp3Buffer = NewBuffer(mp3, 2);
             Assert.True(mp3Buffer.CreateAndInitializeSoundBuffer());
-            Assert.InRange(mp3Buffer.NaturalDuration.TotalMilliseconds, 450, 700);
+            Assert.InRange(mp3Buffer.NaturalDuration.TotalMilliseconds, 500, 650);
             Assert.True(PlaysToCompletion(mp3Buffer, 3000));
-            Assert.InRange(Host.Peak(Path.Combine(outFolder, "out1.wav")), 8000, 16000);
+            // tone.mp3 holds 500 ms of the tone at 22,050 Hz (MPEG-2); one of its frames lasts 26 ms.
+            Assert.InRange(Host.Peak(Path.Combine(outFolder, "out1.wav")), 15500, 17000);
+            Assert.InRange(Host.AudibleMillisecs(Path.Combine(outFolder, "out1.wav")), 450, 550);
         }
 
         [Fact]
