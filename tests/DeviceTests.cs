@@ -38,6 +38,13 @@ namespace Sollemex.Tests
             NAudioManager.DevicesAcquireWaveIn();
             Assert.Equal(new[] { "Stand-in Input 1", "Stand-in Input 2" },
                          NAudioManager.deviceAttrsListWaveIn.Select(d => d.SystemName).ToArray());
+
+            // Two devices of one product name take the endpoints' GUIDs in turn.
+            List<DeviceAttrs> twins = new List<DeviceAttrs> { new DeviceAttrs(), new DeviceAttrs() };
+            List<string> namesOnInit = new List<string> { "Speakers (USB Audio", "Speakers (USB Audio" };
+            NAudioManager.ReplaceWithFriendlyName("Speakers (USB Audio Device)", "{a}", twins, namesOnInit);
+            NAudioManager.ReplaceWithFriendlyName("Speakers (USB Audio Device)", "{b}", twins, namesOnInit);
+            Assert.Equal(new[] { "{a}", "{b}" }, twins.Select(d => d.DriverGuid).ToArray());
         }
 
         [Fact]

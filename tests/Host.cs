@@ -30,6 +30,7 @@ namespace Sollemex.Tests
             Environment.SetEnvironmentVariable("STANDIN_AUDIO_DEVICES", null);
             Environment.SetEnvironmentVariable("STANDIN_AUDIO_OUT", null);
             SoundDXManager.ApplyVolumeAsMasterControl = true;
+            SoundDXManager.ApplyVolumeFromDevice = false;
             SoundDXManager.FindIsCaseSensitive = true;
             SoundDXManager.IsMuted = false;
             SoundDXManager.DeviceTryDefaultAsAlternate = true;

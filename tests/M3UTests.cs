@@ -19,7 +19,7 @@ namespace Sollemex.Tests
             Directory.CreateDirectory(Path.Combine(folder, "sub"));
             string second = Host.WriteWav(Path.Combine(folder, "sub"), "Second.wav", 50);
             string m3uFile = Path.Combine(folder, "list.m3u");
-            File.WriteAllLines(m3uFile, new[] { "#EXTM3U", "#EXTINF:1, First", "First.wav", "", "missing.wav", second });
+            File.WriteAllLines(m3uFile, new[] { "#EXTM3U", "#EXTINF:1, First", "First.wav", "", "missing.wav", "http://example.com/live.mp3", "bad\0name.wav", second });
 
             M3UFile m3u = new M3UFile();
             Assert.Equal(M3UFile.ReadStatus.Ok, m3u.Read(m3uFile));

@@ -10,13 +10,14 @@ namespace Sollemex.Tests
 {
     public class MicTests
     {
-        private static string Relay(Action<MicPlugin> whileRelaying)
+        private static string Relay(Action<MicPlugin> whileRelaying, int masterVolume = 1000)
         {
             Host.Join();
             string outFolder = Path.Combine(Host.NewFolder(), "out");
             Environment.SetEnvironmentVariable("STANDIN_AUDIO_OUT", outFolder);
             MicPlugin mic = new MicPlugin { TargetOutputGroup = SoundDXManager.outputGroups[3], Latency = 100 };
 
+            mic.VolumeSet(masterVolume);
             mic.BroadcastStart();
             Assert.True(mic.IsCapturing);
             whileRelaying(mic);
@@ -46,6 +47,10 @@ namespace Sollemex.Tests
             string halved = Relay(mic => mic.VolumeSet(500));
             Assert.InRange(Host.Peak(Path.Combine(halved, "out0.wav")), 8000, 8300);
             Assert.InRange(Host.Peak(Path.Combine(halved, "out1.wav")), 8000, 8300);
+
+            string setBeforeStart = Relay(mic => { }, 500);
+            Assert.InRange(Host.Peak(Path.Combine(setBeforeStart, "out0.wav")), 8000, 8300);
+            Assert.InRange(Host.Peak(Path.Combine(setBeforeStart, "out1.wav")), 8000, 8300);
 
             string deviceVolume = Relay(mic =>
             {

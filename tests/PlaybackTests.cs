@@ -224,6 +224,10 @@ namespace Sollemex.Tests
             SoundDXManager.AutoFadeOutOnPause = true;
             control.IsPaused = true;
             Assert.True(control.PausePending);
+            Assert.Equal(SoundDXManager.AUTOFADE_DOWN, control.AutoFadeMode);
+            control.IsPaused = false;
+            Assert.Equal(SoundDXManager.AUTOFADE_UP, control.AutoFadeMode);
+            control.IsPaused = true;
             control.StopRequested = true;
             Assert.False(control.IsCompleted);
             Assert.True(control.StopPending);

@@ -91,9 +91,17 @@ namespace DXSound
 
 
                 // Relative entries are resolved against the playlist's folder, not the working
-                // directory; Combine returns absolute entries unchanged.
-                m3uFileObjPathName =
-                    Path.GetFullPath(System.IO.Path.Combine(m3uFileDir, lstEl));
+                // directory; Combine returns absolute entries unchanged. A line that is no path,
+                // such as a stream URL, is dropped like a missing file.
+                try
+                {
+                    m3uFileObjPathName =
+                        Path.GetFullPath(System.IO.Path.Combine(m3uFileDir, lstEl));
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
 
                 // Missing or non-audio entries are dropped silently, so one bad line does not fail
                 // the whole list.

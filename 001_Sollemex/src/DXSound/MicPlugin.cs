@@ -104,6 +104,8 @@ namespace Sollemex.DXSound {
           waveOut.DeviceNumber = deviceAttrsList[devIndex].DeviceId;
           waveOut.DesiredLatency = latency;
           waveOut.Init(bufferedWaveProvider);
+          // Starts at the device or stored master volume, as Mute and VolumeSet apply it.
+          waveOut.Volume = SoundDXManager.ApplyVolumeFromDevice ? NAudioManager.GetNAVolume(deviceAttrsList[devIndex].Volume) : masterVolumeFlt;
           captureWaveOuts.Add(waveOut);
           bufferedWaves.Add(bufferedWaveProvider);
 

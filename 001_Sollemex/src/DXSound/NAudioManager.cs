@@ -285,6 +285,9 @@ namespace Sollemex.DXSound
                     {
                         tDeviceAttrs.DriverGuid = guidId;
                         tDeviceAttrs.IsProcessed = true;
+                        // One endpoint names one device, so devices of the same name are paired
+                        // with the endpoints in turn.
+                        return;
                     }
                     else
                     {
@@ -299,6 +302,7 @@ namespace Sollemex.DXSound
                             tDeviceAttrs.LogicalName = friendlyName;
                             tDeviceAttrs.DriverGuid = guidId;
                             tDeviceAttrs.IsProcessed = true;
+                            return;
                         }
                     }
                 }

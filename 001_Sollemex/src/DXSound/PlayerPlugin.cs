@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using Sollemex.DXSoundBase;
 using Sollemex.UtilsBase;
 using Sollemex.Utils;
@@ -59,7 +60,8 @@ namespace Sollemex.DXSound
         /// <summary>
         /// Creating the plugin only sets up the poll timer; nothing plays until Play starts it. The
         /// timer raises Elapsed on a thread-pool thread, so the tick logic runs apart from the
-        /// caller's thread.
+        /// caller's thread; the tick and the controls that touch the playing buffers are
+        /// synchronized on this object.
         /// </summary>
         public PlayerPlugin()
         {
@@ -272,6 +274,7 @@ namespace Sollemex.DXSound
             isStopped = false;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Play(int soundItemIndex)
         {
             if (isSoundListEmpty)
@@ -370,7 +373,8 @@ namespace Sollemex.DXSound
                     // here we loop thru all the device indexes in the group, regardless of driver specified
                     foreach (int devIdx in og.devices)
                     {
-                        sndBuffThrdCB = SoundBufferThreadCreate(si, devIdx);
+                        // A device that fails keeps the buffer of one that started.
+                        sndBuffThrdCB = SoundBufferThreadCreate(si, devIdx) ?? sndBuffThrdCB;
                     }
                 }
                 else
@@ -488,6 +492,7 @@ namespace Sollemex.DXSound
             playerState = STATE_COMPLETED;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Pause()
         {
             if (playerState == STATE_PLAYING)
@@ -506,6 +511,7 @@ namespace Sollemex.DXSound
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Resume()
         {
             if (playerState == STATE_PAUSED)
@@ -522,6 +528,7 @@ namespace Sollemex.DXSound
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public int BufferPositionMark()
         {
             bool found = false;
@@ -560,6 +567,7 @@ namespace Sollemex.DXSound
             return state;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void PositionSet(int newPosInMillsec)
         {
             foreach (SoundBufferThreadCB j in playingSndBuffs)
@@ -571,6 +579,7 @@ namespace Sollemex.DXSound
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void Mute(bool mute)
         {
             SoundDXManager.IsMuted = mute;
@@ -584,6 +593,7 @@ namespace Sollemex.DXSound
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void VolumeSet(int newMasterVolume)
         {
             bool useDeviceVol = SoundDXManager.ApplyVolumeFromDevice;
@@ -617,6 +627,7 @@ namespace Sollemex.DXSound
             timerPlayerPoller.Elapsed += new System.Timers.ElapsedEventHandler(timerPlayerPoller_Tick);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void ForceStop()
         {
             playerState = STATE_COMPLETED;
@@ -695,6 +706,7 @@ namespace Sollemex.DXSound
             ForceStop();
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void timerPlayerPoller_Tick(object sender, EventArgs e)
         {
             // check sound duration has elapsed, inc the the counter and go to next list item

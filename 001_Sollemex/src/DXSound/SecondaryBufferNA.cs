@@ -229,6 +229,8 @@ namespace Sollemex.DXSound {
         msgLogStr = audioTypeStr + ": Initialize audio failed. Message: " + excp.Message + " SoundItem=" + mediaAttrs.Name;
         NAudioManager.MessageUICallbackHandler.Invoke(msgLogStr, Severity.Error, true);
         foundDevice = false;
+        // Releases what opened before the failure, so a retry does not leak the file or device.
+        Dispose();
       }
 
       // A buffer created while muted starts silent. Without this it would play at full gain until

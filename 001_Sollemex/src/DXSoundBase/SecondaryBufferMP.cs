@@ -330,12 +330,12 @@ namespace Sollemex.DXSoundBase
 
 
 		/// <summary>
-		/// Close is skipped when there is no audio, but the reference is always dropped and the
-		/// buffer always marked complete.
+		/// Closes any player, with audio or not, drops the reference and marks the buffer
+		/// complete.
 		/// </summary>
 		public void Dispose()
 		{
-			if (IsBufferValid())
+			if (mp != null)
 			{
 				mp.Close();
 			}

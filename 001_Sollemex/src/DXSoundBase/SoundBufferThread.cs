@@ -208,8 +208,7 @@ namespace Sollemex.DXSoundBase
 
       // The shared counter is bumped here and again for every buffer created, so thread names and
       // buffer ids come from one sequence.
-      mpBuffCtr++;
-      name += mpBuffCtr.ToString();
+      name += Interlocked.Increment(ref mpBuffCtr).ToString();
 
       if (SoundDXManager.AutoFadeExcludePreempts && SoundItemObj.IsPreemptive)
         autoFadeIgnore = true;
@@ -298,10 +297,15 @@ namespace Sollemex.DXSoundBase
     {
       bool fileExists = File.Exists(soundItem.SoundFile);
 
+      // A missing file fails like a failed create, so the thread loop ends.
       if (!fileExists)
+      {
+        sndBuffThdCB.IsInvalid = true;
+        sndBuffThdCB.IsCompleted = true;
         return fileExists;
+      }
 
-      mpBuffCtr++;
+      int bufferId = Interlocked.Increment(ref mpBuffCtr);
 
       format = soundItem.Driver;
 
@@ -322,7 +326,7 @@ namespace Sollemex.DXSoundBase
         secondaryBuffer.ParentSoundBufferThread = this;
       }
 
-      secondaryBuffer.Id = mpBuffCtr;
+      secondaryBuffer.Id = bufferId;
 
       secondaryBuffer.OutputDevice = sndBuffThdCB.OutputDevice;
 
@@ -682,7 +686,8 @@ namespace Sollemex.DXSoundBase
         // reached its target.
         if (this.positionReadFromBuffer >= fm.At)
         {
-          FadeSetForNewCurrent(nextFadeIdx);
+          currFadeIdx = nextFadeIdx;
+          FadeSetForNewCurrent(currFadeIdx);
         }
       }
     }
@@ -740,10 +745,13 @@ namespace Sollemex.DXSoundBase
         {
           int soundDevice = this.sndBuffThdCB.OutputDevice;
 
-          // The output device number is used directly as an index into deviceAttrsList, with no
-          // bounds check on this path.
-          DeviceAttrs deviceAttrs = deviceAttrsList[soundDevice];
-          Volume = deviceAttrs.Volume;
+          // A device number outside deviceAttrsList leaves the volume unchanged, as in
+          // VolumeSetToDeviceValue.
+          if (soundDevice >= 0 && soundDevice < deviceAttrsList.Count)
+          {
+            DeviceAttrs deviceAttrs = deviceAttrsList[soundDevice];
+            Volume = deviceAttrs.Volume;
+          }
         }
         else
         {
@@ -1120,7 +1128,7 @@ namespace Sollemex.DXSoundBase
       soundDevice = this.secondaryBuffer.OutputDevice;
 
       // A device number outside the list leaves the volume unchanged.
-      if (soundDevice < deviceAttrsList.Count)
+      if (soundDevice >= 0 && soundDevice < deviceAttrsList.Count)
       {
         DeviceAttrs deviceAttrs = deviceAttrsList[soundDevice];
         Volume = deviceAttrs.Volume;

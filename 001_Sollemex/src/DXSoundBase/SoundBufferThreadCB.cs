@@ -100,11 +100,18 @@ namespace Sollemex.DXSoundBase
         public bool IsPaused { get { return isPaused; }
             set
             {
-                // With auto fade-out on pause, the pause is only marked pending here; clearing
-                // IsPaused leaves PausePending untouched.
+                // With auto fade-out on pause, the sound fades out (mode 2) and the pause stays
+                // pending until the fade ends; resuming fades it back in (mode 1), unless a stop
+                // is pending with its own fade out.
                 if ((value == true) && (SoundDXManager.AutoFadeOutOnPause == true))
                 {
+                    AutoFadeMode = 2;
                     pausePending = true;
+                }
+                else if ((value == false) && isPaused && !stopPending && (SoundDXManager.AutoFadeOutOnPause == true))
+                {
+                    AutoFadeMode = 1;
+                    pausePending = false;
                 }
                 isPaused = value;
             }

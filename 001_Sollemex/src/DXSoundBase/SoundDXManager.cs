@@ -1308,8 +1308,15 @@ namespace Sollemex.DXSoundBase
                     continue;
 
 
-                m3uFileObjPathName =
-                    System.IO.Path.GetFullPath(System.IO.Path.Combine(m3uFileDir, lstEl));
+                try
+                {
+                    m3uFileObjPathName =
+                        System.IO.Path.GetFullPath(System.IO.Path.Combine(m3uFileDir, lstEl));
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
 
                 if (File.Exists(m3uFileObjPathName))
                 {
