@@ -37,8 +37,7 @@ namespace Sollemex.MatrixiMic.MMSerialLib
       /// </summary>
       public object Clone()
       {
-         AppState appStateClone = MemberwiseClone() as AppState;
-         return appStateClone;
+         return MemberwiseClone();
       }
 
       /// <summary>
@@ -52,7 +51,7 @@ namespace Sollemex.MatrixiMic.MMSerialLib
          if (versionRel == null)
             versionRel = "0.0";              
 
-         VersionRelease currRel = new VersionRelease((string)null);
+         VersionRelease currRel = new VersionRelease(null);
          VersionRelease recRel = new VersionRelease(this.versionRel);
          // Any difference in release, older or newer, triggers InitNullValues; values already set
          // are kept and only missing or zero ones are filled.

@@ -127,15 +127,15 @@ namespace Sollemex.DXSound {
     public bool IsIntervalAnnouncements {
       // Announcement modes use bits 1 to 3 of anncmentFlags. Each setter changes only its own bit.
       get { return SSUtils.IsBitSet(anncmentFlags, SSUtils.MASK_BIT[1]); }
-      set { anncmentFlags = SSUtils.BitFlagSetExclusive(anncmentFlags, SSUtils.MASK_BIT[1], value); ChangedObjTasks(); ; }
+      set { anncmentFlags = SSUtils.BitFlagSetExclusive(anncmentFlags, SSUtils.MASK_BIT[1], value); ChangedObjTasks(); }
     }
     public bool IsInsertAnnouncements {
       get { return SSUtils.IsBitSet(anncmentFlags, SSUtils.MASK_BIT[2]); }
-      set { anncmentFlags = SSUtils.BitFlagSetExclusive(anncmentFlags, SSUtils.MASK_BIT[2], value); ChangedObjTasks(); ; }
+      set { anncmentFlags = SSUtils.BitFlagSetExclusive(anncmentFlags, SSUtils.MASK_BIT[2], value); ChangedObjTasks(); }
     }
     public bool IsStandardAnnouncements {
       get { return SSUtils.IsBitSet(anncmentFlags, SSUtils.MASK_BIT[3]); }
-      set { anncmentFlags = SSUtils.BitFlagSetExclusive(anncmentFlags, SSUtils.MASK_BIT[3], value); ChangedObjTasks(); ; }
+      set { anncmentFlags = SSUtils.BitFlagSetExclusive(anncmentFlags, SSUtils.MASK_BIT[3], value); ChangedObjTasks(); }
     }
     public bool IsShuffleOnRun {
       get { return isShuffleOnRun; }
@@ -174,7 +174,7 @@ namespace Sollemex.DXSound {
     }
     public List<AutoStep> Steps {
       get { return steps; }
-      set { steps = value; ChangedObjTasks(); ; }
+      set { steps = value; ChangedObjTasks(); }
     }
     #endregion
 
@@ -215,8 +215,7 @@ namespace Sollemex.DXSound {
         idStr = " Id: " + id2.ToString();
       }
       // Shown numbering is one-based. Index 0 appears as "1. ".
-      string AutoScriptDesc = (index + 1).ToString() + ". " + name + idStr;
-      return AutoScriptDesc;
+      return (index + 1).ToString() + ". " + name + idStr;
     }
 
     public void ChangedObjTasks() {
@@ -272,7 +271,7 @@ namespace Sollemex.DXSound {
 
     public void AddPlayStepsForAllSoundItems(List<SoundItem> soundItems, AutoStep defaultAutoStep) {
       AutoStep soundItemAutoStep;
-      int stepNdx = 0;// (all new steps are added at the end of the current steps collection)
+      // All new steps are added at the end of the current steps collection.
         foreach (SoundItem aSoundItem in soundItems) {
         // Only sound-file, script and external-program items produce steps. A script item refers
         // to its ScriptId instead of its Id2.
@@ -294,7 +293,6 @@ namespace Sollemex.DXSound {
           soundItemAutoStep.ItemId = aSoundItem.Id2;
           steps.Add(soundItemAutoStep);
         }
-        stepNdx++;
       }
       ChangedObjTasks();
     }

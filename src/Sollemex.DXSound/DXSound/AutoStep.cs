@@ -516,9 +516,7 @@ namespace Sollemex.DXSound
 		public object Clone()
 		{
 			// Create the new object.
-			ScheduleDateTime newSchedTime = (ScheduleDateTime)this.MemberwiseClone();
-
-			return newSchedTime;
+			return (ScheduleDateTime)this.MemberwiseClone();
 		}
 
 		public override String ToString()

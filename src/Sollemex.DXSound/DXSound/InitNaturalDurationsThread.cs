@@ -37,7 +37,6 @@ namespace Sollemex.DXSound
         /// </summary>
         public void Start()
         {
-            Thread currThrd = System.Threading.Thread.CurrentThread;
             SoundListInitNaturalDurations();
 
             if (threadCompletedCallbackHandler != null)
@@ -52,7 +51,6 @@ namespace Sollemex.DXSound
         /// </summary>
         private void SoundListInitNaturalDurations()
         {
-            System.TimeSpan timeSpan = new System.TimeSpan(0);
             SoundItem si;
             // The count is read once. If items are removed while the loop runs, the index can go
             // out of range, and the catch below ends the pass early.

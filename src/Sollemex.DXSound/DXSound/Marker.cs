@@ -101,8 +101,7 @@ namespace Sollemex.DXSound
         /// </summary>
         public object Clone()
 		{
-            Marker clone = (Marker)this.MemberwiseClone();
-            return clone;
+            return (Marker)this.MemberwiseClone();
 		}
 
         #endregion
@@ -153,8 +152,7 @@ namespace Sollemex.DXSound
 
             foreach (Marker m in markerList)
             {
-                Marker tempM = (Marker)m.Clone();
-                clone.Add(tempM);
+                clone.Add((Marker)m.Clone());
             }
             return clone;
         }
@@ -163,11 +161,9 @@ namespace Sollemex.DXSound
 
         public static void TrimPositionValuesToBounds(List<Marker> markerList, int maxPosition)
         {
-            int newVal = 0;
             foreach (Marker m in markerList)
             {
-                newVal = Math.Min(m.At, maxPosition);
-                m.At = newVal;
+                m.At = Math.Min(m.At, maxPosition);
             }
         }
 

@@ -201,7 +201,7 @@ namespace Sollemex.DXSound
             deviceAttrsList.Add(tDeviceAttrs);
             deviceNamesOnInit.Add(tDeviceAttrs.SystemName);
 
-            int base0 = 0;
+            int index = 0;
             deviceCount = WaveOut.DeviceCount;
 
             string tName = "";
@@ -217,7 +217,7 @@ namespace Sollemex.DXSound
                 tDeviceAttrs.LogicalName = tName;
 
                 tDeviceAttrs.DeviceId = waveOutDevice;
-                tDeviceAttrs.DeviceIndex = base0 + 1;       // Device Id is 0 based on base 1.
+                tDeviceAttrs.DeviceIndex = index + 1;       // Device Id is 0 based on base 1.
 
                 hashInput = CUtils.Ch(tName);
                 hashInput = hashInput.ToLower();
@@ -227,7 +227,7 @@ namespace Sollemex.DXSound
                 tDeviceAttrs.IsProcessed = false;
 
                 deviceAttrsList.Add(tDeviceAttrs);
-                base0 += 1;
+                index += 1;
             }
 
             // Replace generic driver names with friendly names
@@ -242,17 +242,17 @@ namespace Sollemex.DXSound
                 string friendlyName = "";
                 // Matching starts at list entry 0, the default entry, whose name in namesOnInit is
                 // "Primary Sound Driver".
-                base0 = 0;
+                index = 0;
                 foreach (NAudio.CoreAudioApi.MMDevice endPoint in endPoints)
                 {
-                    tDeviceAttrs = deviceAttrsList[base0];
+                    tDeviceAttrs = deviceAttrsList[index];
                     tEndPointId = endPoint.ID;
                     tLastId = tEndPointId.LastIndexOf(".") + 1;
                     deviceGuidString = tEndPointId.Substring(tLastId);
                     friendlyName = endPoint.FriendlyName;
                     // check to see if names match 
                     ReplaceWithFriendlyName(friendlyName, deviceGuidString, deviceAttrsList, deviceNamesOnInit);
-                    base0 += 1;
+                    index += 1;
                 }
             }
 
@@ -318,8 +318,7 @@ namespace Sollemex.DXSound
         //==========================
         public static float GetNAVolume(int volumeIn)
         {
-            float rVal = (float) volumeIn / VOL_NORMALIZED_RANGE;
-            return rVal;
+            return (float) volumeIn / VOL_NORMALIZED_RANGE;
         }
     }
 }

@@ -36,7 +36,7 @@ namespace Sollemex.DXSound
             // A new group always starts with exactly one device, the manager's default device.
             devices = new int[1];
             devices[0] = SoundDXManager.DefaultDeviceIndex;
-            id2 = SSUtils.GetStandardIdInt();;
+            id2 = SSUtils.GetStandardIdInt();
             // The id is put into the name so that new groups get distinct names until they are
             // renamed.
             name = "Output Group " + id2.ToString();
@@ -92,11 +92,11 @@ namespace Sollemex.DXSound
         public string GetGroupDeviceIndexes()
         {
             string wResult = "";
-            int wInt = 0;
+            int deviceIndex = 0;
             for (int i = 0; i < devices.Length; i++)
             {
-                wInt = devices[i];
-                wResult += wInt.ToString();
+                deviceIndex = devices[i];
+                wResult += deviceIndex.ToString();
                 if (i != (devices.Length - 1))
                 {
                     wResult += ",";
@@ -109,20 +109,20 @@ namespace Sollemex.DXSound
         public string GetGroupDeviceNames()
         {
             string wResult = "";
-            int wInt = 0;
+            int deviceIndex = 0;
             List<DeviceAttrs> wDeviceAttrsList = SoundDXManager.DeviceAttrsListGet();
             for (int i = 0; i < devices.Length; i++)
             {
-                wInt = devices[i];
+                deviceIndex = devices[i];
                 // Only the upper bound is checked. Indexes at or beyond the device count are
                 // reported as "Device n Not found." instead of throwing.
-                if (wInt < wDeviceAttrsList.Count )
+                if (deviceIndex < wDeviceAttrsList.Count )
                 {
-                    wResult = wResult + wDeviceAttrsList[wInt].ToString() + SSUtils.crlf;
+                    wResult = wResult + wDeviceAttrsList[deviceIndex].ToString() + SSUtils.crlf;
                 }
                 else
                 {
-                    wResult += "Device " + wInt.ToString() + " Not found." + SSUtils.crlf;
+                    wResult += "Device " + deviceIndex.ToString() + " Not found." + SSUtils.crlf;
                 }
             }
             return wResult;
@@ -139,8 +139,7 @@ namespace Sollemex.DXSound
         /// </summary>
         public Object Clone()
         {
-            OutputGroup wNew = (OutputGroup)MemberwiseClone();
-            return wNew;
+            return MemberwiseClone();
         }
 
         /// <summary>
@@ -149,11 +148,9 @@ namespace Sollemex.DXSound
         public static List<OutputGroup> CloneList(List<OutputGroup> listToClone)
         {
             List<OutputGroup> wNewList = new List<OutputGroup> ();
-            OutputGroup wNew;
             foreach (OutputGroup wItem in listToClone)
             {
-                wNew = (OutputGroup)wItem.Clone();
-                wNewList.Add(wNew);
+                wNewList.Add((OutputGroup)wItem.Clone());
             }
             return wNewList;
         }

@@ -270,7 +270,7 @@ namespace Sollemex.DXSound
         {
             // Set directly rather than through the lazy getter, so every new playlist starts with
             // its own id.
-            this.id2 = SSUtils.GetStandardIdInt();;
+            this.id2 = SSUtils.GetStandardIdInt();
             playListAttrs.Name = "Player Background Attributes";
             playListAttrs.BackgroundImage = "";
             buttonAttrs.Name = "New Button Attributes";
@@ -289,7 +289,7 @@ namespace Sollemex.DXSound
             descriptionAttrs.Text = "Push a button to hear audio.";
             descriptionAttrs.TransparentBack = true;
             marqueeAttrs.Name = "Marquee Image Attributes";
-            marqueeAttrs.Image = "";;;
+            marqueeAttrs.Image = "";
             marqueeAttrs.TransparentBack = true;
             playbackControlsAttrs.Name = "Playback Controls Attributes";
             playbackControlsAttrs.TransparentBack = true;
@@ -369,26 +369,18 @@ namespace Sollemex.DXSound
             PlayList wNew = (PlayList)MemberwiseClone();
             // The copy gets a new id so that it and its source can both exist as separate
             // playlists.
-            wNew.Id2 = SSUtils.GetStandardIdInt();;
-            ColorGroup wCG = (ColorGroup)this.buttonSelectedColorDefault.Clone();
-            wNew.buttonSelectedColorDefault = wCG;
+            wNew.Id2 = SSUtils.GetStandardIdInt();
+            wNew.buttonSelectedColorDefault = (ColorGroup)this.buttonSelectedColorDefault.Clone();
 
-            DispAttrs wA = (DispAttrs)this.descriptionAttrs.Clone();
-            wNew.descriptionAttrs = wA;
-            DispAttrs wA2 = (DispAttrs)this.titleTextAttrs.Clone();
-            wNew.titleTextAttrs = wA2;
-            DispAttrs wA3 = (DispAttrs)this.buttonAttrs.Clone();
-            wNew.buttonAttrs = wA3;
-            DispAttrs wA4 = (DispAttrs)this.marqueeAttrs.Clone();
-            wNew.marqueeAttrs = wA4;
-            DispAttrs wA5 = (DispAttrs)this.playbackControlsAttrs.Clone();
-            wNew.playbackControlsAttrs = wA5;
-            DispAttrs wA6 = (DispAttrs)this.playListAttrs.Clone();
-            wNew.playListAttrs = wA6;
+            wNew.descriptionAttrs = (DispAttrs)this.descriptionAttrs.Clone();
+            wNew.titleTextAttrs = (DispAttrs)this.titleTextAttrs.Clone();
+            wNew.buttonAttrs = (DispAttrs)this.buttonAttrs.Clone();
+            wNew.marqueeAttrs = (DispAttrs)this.marqueeAttrs.Clone();
+            wNew.playbackControlsAttrs = (DispAttrs)this.playbackControlsAttrs.Clone();
+            wNew.playListAttrs = (DispAttrs)this.playListAttrs.Clone();
             // The copy gets its own list instance, so adding or removing buttons in it does not
             // change the source list.
-            List<PlayerCtrl> wNewList = SSUtils.CloneGenericList<PlayerCtrl>(this.playerCtrls);
-            wNew.playerCtrls = wNewList;
+            wNew.playerCtrls = SSUtils.CloneGenericList<PlayerCtrl>(this.playerCtrls);
             return wNew;
         }
 
@@ -399,8 +391,7 @@ namespace Sollemex.DXSound
             // contain it.
             if (SoundDXManager.ShowIds)
             { wId = " Id: " + id2.ToString(); }
-            string s = this.Name + wId;
-            return s;
+            return this.Name + wId;
         }
 
         #endregion Public Methods
@@ -474,10 +465,8 @@ namespace Sollemex.DXSound
         /// </summary>
         public static string PlaylistFilenameGet(int aSoundListId)
         {
-            string wFn;
             string wPath = SSUtils.appUserAppDataPath + @"\Playlist";
-            wFn = wPath + @"\" + "Playlists" + aSoundListId.ToString() + ".smp";
-            return wFn;
+            return wPath + @"\" + "Playlists" + aSoundListId.ToString() + ".smp";
         }
 
 

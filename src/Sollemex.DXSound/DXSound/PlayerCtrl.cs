@@ -75,8 +75,7 @@ namespace Sollemex.DXSound
 		{
 			// Create the new object.
 			PlayerCtrl playerCtrlCopy = (PlayerCtrl)this.MemberwiseClone();
-			DispAttrs attrCopy = (DispAttrs)buttonAttrs.Clone();
-			playerCtrlCopy.buttonAttrs = attrCopy;
+			playerCtrlCopy.buttonAttrs = (DispAttrs)buttonAttrs.Clone();
 			return playerCtrlCopy;
 		}
 
@@ -93,10 +92,7 @@ namespace Sollemex.DXSound
 		{
 			Type type = aTypeObj.GetType();
 
-			System.Text.StringBuilder svb;
-
-			svb = SSUtils.GetPropertyNamesValuesFromObject(type, aTypeObj, numberOfTabs);
-			return svb.ToString();
+			return SSUtils.GetPropertyNamesValuesFromObject(type, aTypeObj, numberOfTabs).ToString();
 		}
 	}
 }

@@ -478,12 +478,12 @@ namespace Sollemex.DXSound
         {
             // the soundBuffThread  processes these flags and unthreads, since the SoundPlayInternal may be waiting in a delay loop.
 
-            foreach (SoundBufferThreadCB j in playingSndBuffs)
+            foreach (SoundBufferThreadCB playingSndBuff in playingSndBuffs)
             {
                 // IsCompleted and KillIt both have to be set. The buffer thread may be inside a
                 // delay wait that checks only the completed flag.
-                j.IsCompleted = true;  // wait loop in soundbuff thread looks for false.
-                j.KillIt = true;
+                playingSndBuff.IsCompleted = true;  // wait loop in soundbuff thread looks for false.
+                playingSndBuff.KillIt = true;
             }
             // Clear follows the removal, so the list always ends up empty whatever the flags
             // reported.
@@ -499,13 +499,13 @@ namespace Sollemex.DXSound
             {
                 playerState = STATE_PAUSED;
 
-                foreach (SoundBufferThreadCB j in playingSndBuffs)
+                foreach (SoundBufferThreadCB playingSndBuff in playingSndBuffs)
                 {
                     // Buffers in their own delay are paused too, so the delay does not run on
                     // while playback is paused.
-                    if (j.IsPlaying || j.IsInDelay)
+                    if (playingSndBuff.IsPlaying || playingSndBuff.IsInDelay)
                     {
-                        j.IsPaused = true;  // plus if its in delay
+                        playingSndBuff.IsPaused = true;  // plus if its in delay
                     }
                 }
             }
@@ -518,11 +518,11 @@ namespace Sollemex.DXSound
             {
                 playerState = STATE_PLAYING;
 
-                foreach (SoundBufferThreadCB j in playingSndBuffs)
+                foreach (SoundBufferThreadCB playingSndBuff in playingSndBuffs)
                 {
-                    if (j.IsPaused)
+                    if (playingSndBuff.IsPaused)
                     {
-                        j.IsPaused = false;
+                        playingSndBuff.IsPaused = false;
                     }
                 }
             }
@@ -533,11 +533,11 @@ namespace Sollemex.DXSound
         {
             bool found = false;
             TimeSpan ts;
-            foreach (SoundBufferThreadCB j in playingSndBuffs)
+            foreach (SoundBufferThreadCB playingSndBuff in playingSndBuffs)
             {
-                if (!j.IsCompleted)
+                if (!playingSndBuff.IsCompleted)
                 {
-                    ts = j.PositionTimeSpan;
+                    ts = playingSndBuff.PositionTimeSpan;
                     bufferPosition = (int)ts.TotalMilliseconds;
                     bufferPositionText = SSUtils.GetFormattedTime(ts, 0, 1);
                     found = true;
@@ -570,11 +570,11 @@ namespace Sollemex.DXSound
         [MethodImpl(MethodImplOptions.Synchronized)]
         public void PositionSet(int newPosInMillsec)
         {
-            foreach (SoundBufferThreadCB j in playingSndBuffs)
+            foreach (SoundBufferThreadCB playingSndBuff in playingSndBuffs)
             {
-                if (j.IsPlaying || j.IsPaused)
+                if (playingSndBuff.IsPlaying || playingSndBuff.IsPaused)
                 {
-                    j.SndBuffThread.PositionSet = newPosInMillsec;
+                    playingSndBuff.SndBuffThread.PositionSet = newPosInMillsec;
                 }
             }
         }
@@ -584,11 +584,11 @@ namespace Sollemex.DXSound
         {
             SoundDXManager.IsMuted = mute;
 
-            foreach (SoundBufferThreadCB j in playingSndBuffs)
+            foreach (SoundBufferThreadCB playingSndBuff in playingSndBuffs)
             {
-                if (j.IsPlaying || j.IsInDelay || j.IsPaused)
+                if (playingSndBuff.IsPlaying || playingSndBuff.IsInDelay || playingSndBuff.IsPaused)
                 {
-                    j.MuteChanged();
+                    playingSndBuff.MuteChanged();
                 }
             }
         }
@@ -597,17 +597,17 @@ namespace Sollemex.DXSound
         public void VolumeSet(int newMasterVolume)
         {
             bool useDeviceVol = SoundDXManager.ApplyVolumeFromDevice;
-            foreach (SoundBufferThreadCB j in playingSndBuffs)
+            foreach (SoundBufferThreadCB playingSndBuff in playingSndBuffs)
             {
-                if (j.IsPlaying || j.IsPaused)
+                if (playingSndBuff.IsPlaying || playingSndBuff.IsPaused)
                 {
                     if (useDeviceVol)
                     {
-                        j.SndBuffThread.VolumeSetToDeviceValue();
+                        playingSndBuff.SndBuffThread.VolumeSetToDeviceValue();
                     }
                     else
                     {
-                        j.SndBuffThread.Volume = newMasterVolume;
+                        playingSndBuff.SndBuffThread.Volume = newMasterVolume;
                     }
                 }
             }

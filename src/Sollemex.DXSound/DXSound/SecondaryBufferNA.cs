@@ -114,7 +114,7 @@ namespace Sollemex.DXSound {
           position = value;
           // Converts milliseconds to TimeSpan ticks. For example, 1500 ms becomes 1500 *
           // OneMilliSecInSystemTicks.
-          long sysTime = ((long)position)* TimeSpanMod.OneMilliSecInSystemTicks;
+          long sysTime = position * TimeSpanMod.OneMilliSecInSystemTicks;
           positionTimeSpan = new TimeSpan(sysTime);
           mainOutputStream.CurrentTime = positionTimeSpan; 
         }
@@ -154,8 +154,7 @@ namespace Sollemex.DXSound {
     //Convert to NAudio volume (between 0.0 and 1.0)
     private float GetNAVolume(int volumeIn) {
       // Example: 750 gives 0.75. Values above 1000 give a gain above 1.0.
-      float vol = volumeIn /(float)VOL_NORMALIZED_RANGE;
-      return vol;
+      return volumeIn /(float)VOL_NORMALIZED_RANGE;
     }
     public void MuteChanged() {
       // Does nothing once playback has completed, because the streams may already be closed.
@@ -317,8 +316,7 @@ namespace Sollemex.DXSound {
       }
     }
     private float GetNAPan(int panValue) {
-      float pan = panValue / (float)PAN_NORMALIZED_RANGE;
-      return pan;
+      return panValue / (float)PAN_NORMALIZED_RANGE;
     }
 
     /// <summary>

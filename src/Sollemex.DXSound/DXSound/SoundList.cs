@@ -156,8 +156,7 @@ namespace Sollemex.DXSound
             defaultSoundItem = new SoundItem();
             autoScripts = new List<AutoScript>();
 
-            VersionRelease vr = new VersionRelease(null);
-            versionRel = vr.ToString();
+            versionRel = new VersionRelease(null).ToString();
 
             // Copied so that editing this list's categories leaves the global names unchanged.
             categoryNames = (string[])SoundDXManager.categoryNames.Clone();
@@ -281,11 +280,11 @@ namespace Sollemex.DXSound
         {
             AutoScript s = null;
 
-            foreach (AutoScript si in autoScripts)
+            foreach (AutoScript script in autoScripts)
             {
-                if (si.Id2 == aAutoScriptId)
+                if (script.Id2 == aAutoScriptId)
                 {
-                    s = si;
+                    s = script;
                     break;
                 }
             }
@@ -299,11 +298,10 @@ namespace Sollemex.DXSound
         /// </summary>
         private int GetV2Postion(int oldPostion, int oldBufferLen, TimeSpan newDuration)
         {
-            double ratio = (double)oldPostion / (double)oldBufferLen;
+            double ratio = (double)oldPostion / oldBufferLen;
 
             double newPos = ratio * newDuration.TotalMilliseconds;
-            int transVal = (int)newPos;
-            return transVal;
+            return (int)newPos;
         }
 
         /// <summary>
@@ -333,8 +331,6 @@ namespace Sollemex.DXSound
             VersionRelease thisVersion = new VersionRelease(null);
             VersionRelease fileVersion = new VersionRelease(versionRel);
 
-            int fileVersionInt = fileVersion.VersionInt;
-            int fileReleaseInt = fileVersion.ReleaseInt;
 
 
             if (fileVersion.CompareTo(thisVersion) != 0)
@@ -359,7 +355,6 @@ namespace Sollemex.DXSound
             bool found = false;
 
             int index = startIndex;
-            int listCount = soundItems.Count;
             string sample = "";
 
             string theFind = theFindString;
@@ -454,10 +449,10 @@ namespace Sollemex.DXSound
 
             // Each clone keeps the source Id2, so references by id still resolve in the cloned
             // list.
-            foreach (AutoScript si in this.autoScripts)
+            foreach (AutoScript script in this.autoScripts)
             {
-                clonedItem = (AutoScript)si.Clone();
-                clonedItem.Id2 = si.Id2;
+                clonedItem = (AutoScript)script.Clone();
+                clonedItem.Id2 = script.Id2;
                 clonedList.Add(clonedItem);
             }
             return clonedList;
@@ -533,11 +528,11 @@ namespace Sollemex.DXSound
         public string GetScriptName(int scriptId)
         {
             string name = "";
-            int outputIndex = GetScriptIndex(scriptId);
+            int scriptIndex = GetScriptIndex(scriptId);
 
-            if (outputIndex != NOT_FOUND)
+            if (scriptIndex != NOT_FOUND)
             {
-                name = autoScripts[outputIndex].Name;
+                name = autoScripts[scriptIndex].Name;
             }
             else
             {
@@ -568,9 +563,9 @@ namespace Sollemex.DXSound
             string[] nextNames = new string[autoScripts.Count];
 
             int index = 0;
-            foreach (AutoScript es in autoScripts)
+            foreach (AutoScript script in autoScripts)
             {
-                nextNames[index] = es.Name;
+                nextNames[index] = script.Name;
                 index++;
             }
             return nextNames;

@@ -40,15 +40,13 @@ namespace Sollemex.DXSound
             // channels is used as a 1-based index into channelsNames, so it must be at least 1 and
             // no more than the length of that table. With the defaults this gives "48000Hz 16 bit
             // " followed by the name at index 1.
-            string wCs = sampleRate.ToString() + "Hz " + bitDepth.ToString()
+            return sampleRate.ToString() + "Hz " + bitDepth.ToString()
                 + " bit " + SoundDXManager.channelsNames[channels - 1];
-            return wCs;
         }
 
         public Object Clone()
         {
-            WaveFormatDef wNew = (WaveFormatDef)MemberwiseClone();
-            return wNew;
+            return MemberwiseClone();
         }
 
     }

@@ -113,7 +113,7 @@ namespace Sollemex.DXSoundBase
 				{
 					position = value;
 					// use time span mod to convert ms to system ticks (long)
-					long mStoTicks = (long)position * (long)TimeSpanMod.OneMilliSecInSystemTicks;
+					long mStoTicks = position * TimeSpanMod.OneMilliSecInSystemTicks;
 					// set position member var
 					this.positionTimeSpan = new TimeSpan(mStoTicks);
 					// set playing position
@@ -318,14 +318,12 @@ namespace Sollemex.DXSoundBase
 
 		private double GetMPVolume(int volumePercent)
 		{
-			double mpVolume = ((double)volumePercent / VOL_NORMALIZED_RANGE);
-			return mpVolume;
+			return (double)volumePercent / VOL_NORMALIZED_RANGE;
 		}
 
 		private double GetMPPan(int panValue)
 		{
-			double mpPan = ((double)panValue / PAN_NORMALIZED_RANGE);
-			return mpPan;
+			return (double)panValue / PAN_NORMALIZED_RANGE;
 		}
 
 

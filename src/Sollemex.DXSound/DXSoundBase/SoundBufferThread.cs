@@ -584,19 +584,15 @@ namespace Sollemex.DXSoundBase
     private void Delay(
       int delayInMillisec)
     {
-      bool paused = false;
-
       DateTime testDateTimePauseBegin = DateTime.Now;
       TimeSpan timeSpanInPause;
 
       DateTime desiredDateTime;
       DateTime currentDateTime = DateTime.Now;
 
-      DateTime testDateTimeRunStart = DateTime.Now;
       DateTime testDateTimeRunEnd = DateTime.Now;
-      TimeSpan testRunningTimeSpan = testDateTimeRunEnd - testDateTimeRunStart;
 
-      TimeSpan delayTimeSpan = new TimeSpan((long)delayInMillisec * (long)(TimeSpanMod.OneMilliSecInSystemTicks));
+      TimeSpan delayTimeSpan = new TimeSpan(delayInMillisec * TimeSpanMod.OneMilliSecInSystemTicks);
 
       desiredDateTime = currentDateTime + delayTimeSpan;
 
@@ -619,9 +615,6 @@ namespace Sollemex.DXSoundBase
           desiredDateTime += timeSpanInPause;
         }
 
-        // flag
-        paused = false;
-
         Thread.Sleep(threadPulseInterval);
 
         if (CompletedCheck())
@@ -636,7 +629,6 @@ namespace Sollemex.DXSoundBase
 
         // CAPTURE DATE TIME FOR LOOP END
         testDateTimeRunEnd = DateTime.Now;
-        testRunningTimeSpan = testDateTimeRunEnd - testDateTimeRunStart;
 
         // CRUCIAL! Lets our while loop know when to end, basically
         //  after  the number of expexted millisec are up

@@ -395,15 +395,15 @@ namespace Sollemex.DXSoundBase
                 }
             }
 
-            int[] nixs = new int[pODevIdxs.Count];
+            int[] deviceIndexes = new int[pODevIdxs.Count];
             for (int i = 0; i < pODevIdxs.Count; i++)
-                nixs[i] = pODevIdxs[i].IntValue;
+                deviceIndexes[i] = pODevIdxs[i].IntValue;
 
             // The combined group is added only when at least one non-primary device exists; with a
             // single primary device, the list holds just one group.
             if (pODevIdxs.Count > 0)
             {
-                allDevicesExceptPrimary.devices = nixs;
+                allDevicesExceptPrimary.devices = deviceIndexes;
                 pOutputGroups.Add(allDevicesExceptPrimary);
             }
 
@@ -684,10 +684,10 @@ namespace Sollemex.DXSoundBase
         public static List<DeviceAttrs> DeviceMovePrimaryToFirst(
                                        List<DeviceAttrs> aDeviceAttrsList)
         {
-            List<DeviceAttrs> tmp = new List<DeviceAttrs>();
+            List<DeviceAttrs> reordered = new List<DeviceAttrs>();
 
             if (aDeviceAttrsList == null)
-                return tmp;
+                return reordered;
 
             if (aDeviceAttrsList.Count == 0)
                 return aDeviceAttrsList;
@@ -699,7 +699,7 @@ namespace Sollemex.DXSoundBase
             {
                 if (dev.DriverGuid == PRIMARY_DRIVER_GUID)
                 {
-                    tmp.Add(dev);
+                    reordered.Add(dev);
                     break;
                 }
             }
@@ -707,9 +707,9 @@ namespace Sollemex.DXSoundBase
             foreach (DeviceAttrs dev in aDeviceAttrsList)
             {
                 if (dev.DriverGuid != PRIMARY_DRIVER_GUID)
-                    tmp.Add(dev);
+                    reordered.Add(dev);
             }
-            return tmp;
+            return reordered;
         }
 
         private static void DeviceAttrsPrint(List<DeviceAttrs> aDeviceAttrsLst,

@@ -27,16 +27,6 @@ namespace Sollemex.Utils
                 int.TryParse(parts[1], out releaseInt);
         }
 
-        public int VersionInt
-        {
-            get { return versionInt; }
-        }
-
-        public int ReleaseInt
-        {
-            get { return releaseInt; }
-        }
-
         public int CompareTo(VersionRelease other)
         {
             if (versionInt != other.versionInt)
