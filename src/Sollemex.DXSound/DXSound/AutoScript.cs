@@ -333,7 +333,7 @@ namespace Sollemex.DXSound {
         }
         summary.Append(text);
         if (isOffsetRepeating) {
-          text = SSUtils.crlf + "Repeats after Offset: " + SSUtils.GetFormattedTime(repeatOffset, SoundDXManager.DisplayMilliPrecision, 1);
+          text = SSUtils.crlf + "Repeats after Offset: " + SSUtils.GetFormattedTime(repeatOffset, SoundDXManager.DisplayMilliPrecision, PositionDisplayFormat.Terse);
           summary.Append(text);
         }
       }

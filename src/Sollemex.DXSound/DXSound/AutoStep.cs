@@ -110,7 +110,7 @@ namespace Sollemex.DXSound
 			if (cmd == (int)Command.ExecScript)
 			{
 				int index = SoundDXManager.ReferenceSoundList.GetScriptIndex(ItemId);
-				if (index == -1)
+				if (index == SoundList.NOT_FOUND)
 				{
 					errorIndex = 2;
 				}
@@ -157,7 +157,7 @@ namespace Sollemex.DXSound
 			{
 				itemDescr = "";
 				// A timeline start shows only the offset, whatever the timer flags say.
-				timeDescr = timeDescr + SSUtils.GetFormattedTime(startAtOffset, SoundDXManager.DisplayMilliPrecision, 1);
+				timeDescr = timeDescr + SSUtils.GetFormattedTime(startAtOffset, SoundDXManager.DisplayMilliPrecision, PositionDisplayFormat.Terse);
 				s = s + timeDescr;
 			}
 			
@@ -166,7 +166,7 @@ namespace Sollemex.DXSound
 				itemDescr = "";
 				if (IsOffsetTimed)
 				{
-					timeDescr = timeDescr + ", Offset: " + SSUtils.GetFormattedTime(startAtOffset, SoundDXManager.DisplayMilliPrecision, 1);
+					timeDescr = timeDescr + ", Offset: " + SSUtils.GetFormattedTime(startAtOffset, SoundDXManager.DisplayMilliPrecision, PositionDisplayFormat.Terse);
 					if (OffsetRepeat)
 					{
 						timeDescr += ", Auto Reset";
@@ -194,7 +194,7 @@ namespace Sollemex.DXSound
 					}
 					if (IsOffsetTimed)
 					{
-						timeDescr = timeDescr + ", Offset: " + SSUtils.GetFormattedTime(startAtOffset, SoundDXManager.DisplayMilliPrecision, 1);
+						timeDescr = timeDescr + ", Offset: " + SSUtils.GetFormattedTime(startAtOffset, SoundDXManager.DisplayMilliPrecision, PositionDisplayFormat.Terse);
 						if (OffsetRepeat)
 						{
 							timeDescr += ", Auto Reset";
@@ -240,7 +240,7 @@ namespace Sollemex.DXSound
 					}
 					if (IsOffsetTimed)
 					{
-						timeDescr = timeDescr + ", Offset: " + SSUtils.GetFormattedTime(startAtOffset, SoundDXManager.DisplayMilliPrecision, 1);
+						timeDescr = timeDescr + ", Offset: " + SSUtils.GetFormattedTime(startAtOffset, SoundDXManager.DisplayMilliPrecision, PositionDisplayFormat.Terse);
 						if (OffsetRepeat)
 						{
 							timeDescr += ", Auto Reset";
@@ -290,7 +290,7 @@ namespace Sollemex.DXSound
 			}
 			if (IsOffsetTimed)
 			{
-				timeDescr = timeDescr + ", Offset: " + SSUtils.GetFormattedTime(startAtOffset, SoundDXManager.DisplayMilliPrecision, 1);
+				timeDescr = timeDescr + ", Offset: " + SSUtils.GetFormattedTime(startAtOffset, SoundDXManager.DisplayMilliPrecision, PositionDisplayFormat.Terse);
 				if (OffsetRepeat)
 				{
 					timeDescr += ", Auto Reset";

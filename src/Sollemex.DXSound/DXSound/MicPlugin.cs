@@ -93,7 +93,7 @@ namespace Sollemex.DXSound {
         devIndex = NAudioManager.VerifyValidDevice(devIndex);
         // Invalid devices are skipped, so list positions follow captureDevsIdx and not the group's
         // device array.
-        if (devIndex != -1) {
+        if (devIndex != NOT_FOUND) {
           waveOut = new WaveOut();
           WaveFormat waveFormat = new WaveFormat(waveFormatDef.SampleRate, waveFormatDef.BitDepth, waveFormatDef.Channels);
           bufferedWaveProvider = new BufferedWaveProvider(waveFormat);

@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using Sollemex.DXSoundBase;
 using Sollemex.UtilsBase;
 using Sollemex.Utils;
+using Sollemex.WaveCruncher;
 
 namespace Sollemex.DXSound
 {
@@ -353,7 +354,7 @@ namespace Sollemex.DXSound
             int ogIdx = si.OutputGroupIndex;
             // Output groups are used only when the item's driver is not 0. With driver 0 the
             // default device is used whatever the group setting.
-            if ((si.UseOutputGroup) && (si.Driver != 0))
+            if ((si.UseOutputGroup) && (si.Driver != (int)SoundDriver.Cruncher))
             {
                 ogIdx = SoundDXManager.OutputGroupVerifyValidIndex(ogIdx);
                 if ((ogIdx == NOT_FOUND) && SoundDXManager.OutputGroupTryDefaultAsAlternate)
@@ -539,7 +540,7 @@ namespace Sollemex.DXSound
                 {
                     ts = playingSndBuff.PositionTimeSpan;
                     bufferPosition = (int)ts.TotalMilliseconds;
-                    bufferPositionText = SSUtils.GetFormattedTime(ts, 0, 1);
+                    bufferPositionText = SSUtils.GetFormattedTime(ts, 0, PositionDisplayFormat.Terse);
                     found = true;
                     break;
                 }

@@ -223,13 +223,11 @@ namespace Sollemex.DXSound
         private int DriverValidate(int formatIn)
         {
             int theFormat = (int)SoundDriver.Cruncher;
-            int sample = formatIn;
-
-            if (sample == (int)SoundDriver.NAudio)
+            if (formatIn == (int)SoundDriver.NAudio)
             {
                 if (NAudioManager.IsAllowedNAudioFormat(soundFile))
                 {
-                    theFormat = sample;
+                    theFormat = formatIn;
                 }
             }
 

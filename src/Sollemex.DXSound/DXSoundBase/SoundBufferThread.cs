@@ -6,6 +6,7 @@ using System.IO;
 using Sollemex.DXSound;
 using Sollemex.Utils;
 using Sollemex.UtilsBase;
+using Sollemex.WaveCruncher;
 
 namespace Sollemex.DXSoundBase
 {
@@ -34,8 +35,8 @@ namespace Sollemex.DXSoundBase
 
     private int positionSet;
     private int positionSetPrev;
-    private int currFadeIdx = -1;
-    private int nextFadeIdx = -1;
+    private int currFadeIdx = NOT_FOUND;
+    private int nextFadeIdx = NOT_FOUND;
     private bool fadeInEffect;
     private int pan;
     private int prevPan = -1;
@@ -311,14 +312,14 @@ namespace Sollemex.DXSoundBase
 
       // Driver 0, or a forced request, uses the MP buffer; driver 1 uses the NA buffer. Any other
       // driver value leaves secondaryBuffer unassigned.
-      if (format == 0 ||
+      if (format == (int)SoundDriver.Cruncher ||
         forceMPBuffer)
       {
         secondaryBufferMP = new SecondaryBufferMP(soundItem);
         secondaryBuffer = secondaryBufferMP;
         secondaryBuffer.ParentSoundBufferThread = this;
       }
-      else if (format == 1)
+      else if (format == (int)SoundDriver.NAudio)
       {
         NAMediaAttrs mediaAttrs = SoundDXManager.NAMediaAttrsFromSoundItemGet(soundItem);
         secondaryBufferNA = new SecondaryBufferNA(mediaAttrs);
@@ -461,7 +462,7 @@ namespace Sollemex.DXSoundBase
     {
       if (autoFadeIgnore)
       {
-        sndBuffThdCB.AutoFadeMode = 0;
+        sndBuffThdCB.AutoFadeMode = SoundDXManager.AUTOFADE_NONE;
         sndBuffThdCB.PausePending = false;
         sndBuffThdCB.StopPending = false;
         return;
@@ -480,7 +481,7 @@ namespace Sollemex.DXSoundBase
             SoundDXManager.AutoFadePulseFrequency);
       }
 
-      if (sndBuffThdCB.AutoFadeMode != 0)
+      if (sndBuffThdCB.AutoFadeMode != SoundDXManager.AUTOFADE_NONE)
       {
         // With pulse frequency on, a step runs only when the interval has expired, and the next
         // interval is timed from that expiry.
@@ -497,7 +498,7 @@ namespace Sollemex.DXSoundBase
         int bumpPercent = SoundDXManager.AutoFadeVolumeBumpInPercent;
 
         // AUTO FADE OUT      
-        if (sndBuffThdCB.AutoFadeMode == 2)
+        if (sndBuffThdCB.AutoFadeMode == SoundDXManager.AUTOFADE_DOWN)
         {
           // Mode 2 fades out by the same percent step, negated. For example, with a step of 5 at
           // volume 12, the next volumes are 7, 2, then 0, where the fade ends.
@@ -508,7 +509,7 @@ namespace Sollemex.DXSoundBase
           {
             newVol = 0;
 
-            sndBuffThdCB.AutoFadeMode = 0;
+            sndBuffThdCB.AutoFadeMode = SoundDXManager.AUTOFADE_NONE;
             sndBuffThdCB.PausePending = false;
 
             if (sndBuffThdCB.StopPending)
@@ -529,7 +530,7 @@ namespace Sollemex.DXSoundBase
           {
             newVol = soundItem.VolumeMax;
 
-            sndBuffThdCB.AutoFadeMode = 0;
+            sndBuffThdCB.AutoFadeMode = SoundDXManager.AUTOFADE_NONE;
           }
         }
 
@@ -647,7 +648,7 @@ namespace Sollemex.DXSoundBase
 
     int FadeFindNextEnabled(int searchStartIdx)
     {
-      int foundFadeIdx = -1;
+      int foundFadeIdx = NOT_FOUND;
       int testIdx = searchStartIdx + 1;
 
       // Walks forward past markers whose Apply is off and returns -1 when none remain. It recurses
@@ -670,7 +671,7 @@ namespace Sollemex.DXSoundBase
 
     private void FadeCheckTimeForNext()
     {
-      if (fadesExist && nextFadeIdx != -1)
+      if (fadesExist && nextFadeIdx != NOT_FOUND)
       {
         Marker fm = soundItem.Markers[nextFadeIdx];
 
@@ -774,8 +775,8 @@ namespace Sollemex.DXSoundBase
       fadesExist = false;
       fadeMarkerIdx = 0;
 
-      currFadeIdx = -1;
-      nextFadeIdx = -1;
+      currFadeIdx = NOT_FOUND;
+      nextFadeIdx = NOT_FOUND;
 
       if (SoundDXManager.ApplyFadeEffects && soundItem.Markers.Count > 0)
       {
@@ -788,7 +789,7 @@ namespace Sollemex.DXSoundBase
 
     private void FadeSetForNewCurrent(int newFadeIdx)
     {
-      if (newFadeIdx != -1)
+      if (newFadeIdx != NOT_FOUND)
       {
         fadesExist = true;
         currMarker = soundItem.Markers[newFadeIdx];
@@ -883,7 +884,7 @@ namespace Sollemex.DXSoundBase
         // Looping repeats up to int.MaxValue passes; only a stop request, a kill or completion
         // ends it.
         if (soundItem.Looping)
-          multiPlayCounter = 0x7FFFFFFF;
+          multiPlayCounter = int.MaxValue;
 
         // A repeat count of zero or less still plays once.
         if (multiPlayCounter < 1)

@@ -56,7 +56,7 @@ namespace Sollemex.DXSoundBase
         public int AutoFadeMode { get { return autoFadeMode; } 
             set 
             { 
-                if (value != 0) autoFadeBegin = true;
+                if (value != SoundDXManager.AUTOFADE_NONE) autoFadeBegin = true;
                 autoFadeMode = value; 
             } 
         }
@@ -83,7 +83,7 @@ namespace Sollemex.DXSoundBase
                 {
                     if (SoundDXManager.AutoFadeOutOnStop == true)
                     {
-                        AutoFadeMode = 2;
+                        AutoFadeMode = SoundDXManager.AUTOFADE_DOWN;
                         stopPending = true;
                     }
                     else { IsCompleted = true; }
@@ -105,12 +105,12 @@ namespace Sollemex.DXSoundBase
                 // is pending with its own fade out.
                 if ((value == true) && (SoundDXManager.AutoFadeOutOnPause == true))
                 {
-                    AutoFadeMode = 2;
+                    AutoFadeMode = SoundDXManager.AUTOFADE_DOWN;
                     pausePending = true;
                 }
                 else if ((value == false) && isPaused && !stopPending && (SoundDXManager.AutoFadeOutOnPause == true))
                 {
-                    AutoFadeMode = 1;
+                    AutoFadeMode = SoundDXManager.AUTOFADE_UP;
                     pausePending = false;
                 }
                 isPaused = value;
