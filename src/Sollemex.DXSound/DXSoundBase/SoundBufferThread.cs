@@ -40,7 +40,7 @@ namespace Sollemex.DXSoundBase
     private bool fadeInEffect;
     private int pan;
     private int prevPan = -1;
-    private int volume = 1000;
+    private int volume = VOL_REAL_RANGE;
     private int prevVolume = -1;
     private int prePauseVolume;
     private int positionReadFromBuffer;

@@ -627,12 +627,12 @@ namespace Sollemex.DXSoundBase
         /// Reorders live devices to follow the saved GUID order, appends devices not in that order,
         /// then renumbers DeviceIndex from 0.
         /// </summary>
-        public static void DeviceAttrsRestoreOrder(List<string> inputDevAttrsList)
+        public static void DeviceAttrsRestoreOrder(List<string> driverGuidOrder)
         {
-            if (inputDevAttrsList == null)
+            if (driverGuidOrder == null)
                 return;
 
-            if (inputDevAttrsList.Count == 0)
+            if (driverGuidOrder.Count == 0)
                 return;
 
             List<DeviceAttrs> newDeviceOrder = new List<DeviceAttrs>();
@@ -642,13 +642,13 @@ namespace Sollemex.DXSoundBase
             foreach (DeviceAttrs inItem in deviceAttrsList)
                 inItem.IsProcessed = false;
 
-            foreach (string inputDev in inputDevAttrsList)
+            foreach (string driverGuid in driverGuidOrder)
             {
                 foreach (DeviceAttrs inItem in deviceAttrsList)
                 {
                     // No break here, so a GUID repeated in the saved order would add the device
                     // twice.
-                    if (inputDev == inItem.DriverGuid)
+                    if (driverGuid == inItem.DriverGuid)
                     {
                         newDeviceOrder.Add(inItem);
                         inItem.IsProcessed = true;
