@@ -331,8 +331,6 @@ namespace Sollemex.DXSound
             VersionRelease thisVersion = new VersionRelease(null);
             VersionRelease fileVersion = new VersionRelease(versionRel);
 
-
-
             if (fileVersion.CompareTo(thisVersion) != 0)
             {
                 InitNullValues();
