@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using Sollemex.DXSoundBase;
 using Sollemex.UtilsBase;
 
